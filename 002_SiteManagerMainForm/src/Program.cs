@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using PelraVex;
+using PelraVex.Common;
+using PelraVex.Handle;
+using PelraVex.Model;
+
+namespace SiteManager.MainForm
+{
+	internal static class Program
+	{
+		[STAThread]
+		private static void Main(string[] args)
+		{
+			Application.EnableVisualStyles();
+			Application.SetCompatibleTextRenderingDefault(defaultValue: false);
+			// Every required file is checked under the program directory. The first missing one
+			// shows a message, opens AppConfig.Wu and exits.
+			List<string> checkFiles = (from p in AppStrings.Hc.Split('|')
+				select string.Format(AppStrings.Li, p)).ToList();
+			checkFiles.AddRange(AppStrings.Me.Split('|'));
+			string rootDir = ValmeRel.ObjectExt.TrimEndSlash(AppDomain.CurrentDomain.BaseDirectory);
+			foreach (string file in checkFiles)
+			{
+				if (File.Exists(string.Format(AppStrings.Ow, rootDir, file)))
+				{
+					continue;
+				}
+				string title = AppStrings.Jx;
+				MessageBox.Show(string.Format(AppStrings.Jc, file), title, MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly, false);
+				Process.Start(AppConfig.Wu);
+				return;
+			}
+			// Initialisation runs in the background and is awaited by MainWindow. A failure is
+			// only logged, and startup continues.
+			AppState.A12 = Task.Run(delegate
+			{
+				try
+				{
+					DatabaseInitializer.A();
+					ResourceInitializer.A();
+					ConfigInitializer.Gv();
+				}
+				catch (Exception)
+				{
+					Logger.Log(AppStrings.Io, null);
+				}
+			});
+			// If the first argument matches Nx and Gwu.A succeeds, the process exits before any
+			// UI.
+			if (!(args == null || args.Length == 0) && ValmeRel.ObjectExt.IsEquals(args[0], AppStrings.Nx) && Gwu.A(Environment.CurrentDirectory))
+			{
+				return;
+			}
+			Cuy.Rf();
+			StartupChecker.Rc();
+			// A pending update file replaces the old one only after the old file is sent to the
+			// recycle bin. Otherwise both are left as they are.
+			string updateDll = string.Format(AppStrings.Vs, rootDir);
+			if (File.Exists(updateDll))
+			{
+				string oldUpdateDll = string.Format(AppStrings.Qf, rootDir);
+				if (ValmeRel.FileHelper.DeleteFilesToRecycleBin(new string[1] { oldUpdateDll }))
+				{
+					File.Move(updateDll, oldUpdateDll);
+				}
+			}
+			// These handlers are attached just before Run, so exceptions thrown earlier in Main do
+			// not reach them.
+			Application.ThreadException += delegate(object s, ThreadExceptionEventArgs e)
+			{
+				Logger.Log(e.Exception.Message, e.Exception);
+			};
+			AppDomain.CurrentDomain.UnhandledException += delegate(object s, UnhandledExceptionEventArgs e)
+			{
+				Logger.Log(e.ExceptionObject, null);
+			};
+			Application.Run(new MainWindow());
+		}
+	}
+}
