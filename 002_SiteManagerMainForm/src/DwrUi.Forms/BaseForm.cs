@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace DwrUi.Forms
+{
+	internal class BaseForm : Form
+	{
+	}
+}

@@ -1,0 +1,25 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Threading.Tasks;
+
+namespace PelraVex
+{
+	internal static class AppConfig
+	{
+		public static string Wu = ConfigurationManager.AppSettings["Wu"];
+
+		public static readonly string Rt = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
+	}
+
+	internal static class AppState
+	{
+		public static Task A12;
+
+		public static DateTime A17;
+
+		public static bool A19;
+
+		public static long A;
+	}
+}
