@@ -97,8 +97,10 @@ namespace SiteManager.MainForm
 				{
 					FormExtensions.BackupDatabase(string.Format(UrlTemplates.Km, AppConfig.Rt), out var _, out var _);
 				}
-				Process.Start(string.Format(AppStrings.Qf, ValmeRel.ObjectExt.TrimEndSlash(AppDomain.CurrentDomain.BaseDirectory)), version + " " + AppConfig.Wu);
-				Application.Exit();
+				Process.Start(System.IO.Path.GetFullPath(string.Format(AppStrings.Qf, ValmeRel.ObjectExt.TrimEndSlash(AppDomain.CurrentDomain.BaseDirectory))), version + " " + AppConfig.Wu);
+				// Application.Exit runs once the modal loop has ended, or Mono keeps the main loop running.
+				base.Owner.BeginInvoke(new Action(Application.Exit));
+				Close();
 			};
 			base.Controls.AddRange(new Control[2]
 			{

@@ -56,6 +56,8 @@ namespace SiteManager.MainForm
 			// UI.
 			if (!(args == null || args.Length == 0) && ValmeRel.ObjectExt.IsEquals(args[0], AppStrings.Nx) && Gwu.A(Environment.CurrentDirectory))
 			{
+				// Mono aborts a worker still inside a class constructor at exit and crashes.
+				AppState.A12.Wait();
 				return;
 			}
 			Cuy.Rf();

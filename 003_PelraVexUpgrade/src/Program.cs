@@ -34,7 +34,7 @@ namespace PelraVex.Upgrade
                         string message = t.IsFaulted ? t.Exception.GetBaseException().Message : t.Result;
                         if (message == null)
                         {
-                            Process.Start(Config.Root + Sts.Sm);
+                            Process.Start(Path.GetFullPath(Config.Root + Sts.Sm));
                         }
                         else
                         {
