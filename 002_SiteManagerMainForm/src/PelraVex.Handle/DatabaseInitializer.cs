@@ -5,7 +5,7 @@ namespace PelraVex.Handle
 {
 	internal static class DatabaseInitializer
 	{
-		private static readonly string File = Path.Combine(AppConfig.Rt, "site.db");
+		private static readonly string DataFile = Path.Combine(AppConfig.Rt, "site.db");
 
 		public static void A()
 		{
@@ -16,7 +16,7 @@ namespace PelraVex.Handle
 
 		internal static SqliteConnection Open()
 		{
-			SqliteConnection conn = new SqliteConnection("Data Source=" + File);
+			SqliteConnection conn = new SqliteConnection("Data Source=" + DataFile);
 			conn.Open();
 			return conn;
 		}
