@@ -40,10 +40,11 @@ public class StartTests
             Thread.Sleep(100);
             form = Application.OpenForms.OfType<MainWindow>().FirstOrDefault();
         }
-        Control page = null;
+        Control first = null, page = null;
         int grown = 0;
         form.Invoke((Action)delegate
         {
+            first = Field<Panel>(form, "pl2").Controls.Cast<Control>().Single();
             Field<ToolStripMenuItem>(form, "TsmInstall").PerformClick();
             page = Field<Panel>(form, "pl2").Controls.Cast<Control>().Single();
             int width = page.Width;
@@ -53,6 +54,7 @@ public class StartTests
         });
         Assert.True(ui.Join(10000));
         Assert.IsType<InstallPage>(page);
+        Assert.True(first.IsDisposed);
         Assert.Equal(100, grown);
         Assert.False(File.Exists(string.Format(AppStrings.Vs, Root)));
         Assert.Equal(pending, File.ReadAllBytes(upgrader));

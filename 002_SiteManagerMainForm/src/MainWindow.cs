@@ -125,12 +125,15 @@ namespace SiteManager.MainForm
 			m.Width = pl2.Width;
 			m.Height = pl2.Height;
 			// When this check returns true, the current page is left in place and the new one is
-			// never added.
+			// disposed without being added.
 			if (WindowHelper.Hn(DateTime.Now, isShow: true))
 			{
+				m.Dispose();
 				return;
 			}
+			Control old = ((Control)pl2).Controls.Count > 0 ? ((Control)pl2).Controls[0] : null;
 			((Control)pl2).Controls.Clear();
+			old?.Dispose();
 			((Control)pl2).Controls.Add((Control)(object)m);
 		}
 
