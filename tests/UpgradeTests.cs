@@ -24,11 +24,12 @@ public class UpgradeTests
     }
 
     [Fact]
-    public void DecompressionPutsTheUpgraderAsideUnderThePendingNameAndRefusesEscapes()
+    public void DecompressionMakesSubfoldersPutsTheUpgraderAsideUnderThePendingNameAndRefusesEscapes()
     {
         string dir = Temp.NewDir();
-        Utility.Decompression(Temp.Zip("a.txt", "A", "PelraVex.Upgrade.exe", "U"), dir);
+        Utility.Decompression(Temp.Zip("a.txt", "A", "sub/", "", "sub/b/c.txt", "C", "PelraVex.Upgrade.exe", "U"), dir);
         Assert.Equal("A", File.ReadAllText(Path.Combine(dir, "a.txt")));
+        Assert.Equal("C", File.ReadAllText(Path.Combine(dir, "sub", "b", "c.txt")));
         Assert.Equal("U", File.ReadAllText(string.Format(PelraVex.AppStrings.Vs, dir)));
         Assert.False(File.Exists(Path.Combine(dir, "PelraVex.Upgrade.exe")));
         Assert.Throws<IOException>(() => Utility.Decompression(Temp.Zip("../evil.txt", "E"), dir));
@@ -36,7 +37,7 @@ public class UpgradeTests
     }
 
     [Fact]
-    public void DownloadFileReportsProgressAndFileMd5HashesTheFile()
+    public void DownloadFileReportsProgressAndFailureAndFileMd5HashesTheFile()
     {
         using (LocalServer server = new LocalServer())
         {
@@ -45,6 +46,7 @@ public class UpgradeTests
             int last = 0;
             Assert.True(Utility.DownloadFile(server.Url + "/p.zip", file, p => last = p));
             Assert.Equal(100, last);
+            Assert.False(Utility.DownloadFile(server.Url + "/none.zip", Path.GetTempFileName(), null));
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Utility.FileMd5(file));
             Assert.Null(Utility.FileMd5(file + ".missing"));
         }

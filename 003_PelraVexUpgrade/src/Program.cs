@@ -58,8 +58,7 @@ namespace PelraVex.Upgrade
                 return Sts.Nu;
             }
             string zip = Path.GetTempFileName();
-            Utility.DownloadFile(upgrade.Url, zip, action);
-            if (!Utility.IsEquals(Utility.FileMd5(zip), upgrade.Md5))
+            if (!Utility.DownloadFile(upgrade.Url, zip, action) || !Utility.IsEquals(Utility.FileMd5(zip), upgrade.Md5))
             {
                 return Sts.Mm;
             }

@@ -35,6 +35,7 @@ namespace PelraVex.Upgrade
                     {
                         string entryPath = Path.GetFullPath(string.Format(Sts.Qu, extractPath, entry.FullName));
                         EnsureInside(basePath, entryPath);
+                        Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
 
                         //overwrite overrides previous entries
                         entry.ExtractToFile(entryPath, true);
@@ -43,6 +44,11 @@ namespace PelraVex.Upgrade
                     {
                         string entryPath = Path.GetFullPath(extractPath + "\\" + entry.FullName);
                         EnsureInside(basePath, entryPath);
+                        Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
+                        if (entry.Name.Length == 0)
+                        {
+                            continue;
+                        }
 
                         //overwrite overrides previous entries
                         entry.ExtractToFile(entryPath, true);
@@ -181,6 +187,7 @@ namespace PelraVex.Upgrade
             HttpWebResponse response = null;
             FileStream fs = null;
             Stream st = null;
+            bool result = true;
             try
             {
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
@@ -207,6 +214,7 @@ namespace PelraVex.Upgrade
             }
             catch (Exception)
             {
+                result = false;
             }
             finally
             {
@@ -235,7 +243,7 @@ namespace PelraVex.Upgrade
                     response.Dispose();
                 }
             }
-            return File.Exists(filename);
+            return result && File.Exists(filename);
         }
     }
 }
