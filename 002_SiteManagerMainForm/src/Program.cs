@@ -47,9 +47,9 @@ namespace SiteManager.MainForm
 					ResourceInitializer.A();
 					ConfigInitializer.Gv();
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
-					Logger.Log(AppStrings.Io, null);
+					Logger.Log(AppStrings.Io, ex);
 				}
 			});
 			// If the first argument matches Nx and Gwu.A succeeds, the process exits before any

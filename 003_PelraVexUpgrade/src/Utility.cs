@@ -82,15 +82,17 @@ namespace PelraVex.Upgrade
         {
             try
             {
-                HttpResponseMessage resp = new HttpClient().GetAsync(url).Result;
+                using (HttpClient client = new HttpClient())
+                using (HttpResponseMessage resp = client.GetAsync(url).Result)
+                {
+                    if (!resp.IsSuccessStatusCode) { return null; }
 
-                if (!resp.IsSuccessStatusCode) { return null; }
+                    string res = (resp.Content.ReadAsStringAsync()).Result;
 
-                string res = (resp.Content.ReadAsStringAsync()).Result;
+                    if (string.IsNullOrWhiteSpace(res)) { return null; }
 
-                if (string.IsNullOrWhiteSpace(res)) { return null; }
-
-                return ReadXml(res);
+                    return ReadXml(res);
+                }
             }
             catch (Exception)
             {
