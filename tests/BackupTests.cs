@@ -15,9 +15,9 @@ public class BackupTests
     [Fact]
     public void BackupHoldsTheRowsAndIsRecordedAndAFileInPlaceOfTheFolderFails()
     {
-        DatabaseInitializer.A();
+        DatabaseInitializer.Init();
         Cuy.Set("T", "kept");
-        Assert.True(FormExtensions.BackupDatabase(string.Format(UrlTemplates.Km, AppConfig.Rt), out string file, out string error), error);
+        Assert.True(FormExtensions.BackupDatabase(string.Format(UrlTemplates.Km, AppConfig.DataDir), out string file, out string error), error);
         using (SqliteConnection conn = new SqliteConnection("Data Source=" + file))
         {
             conn.Open();
@@ -64,16 +64,16 @@ public class BackupTests
     [Fact]
     public void MetadataCleanupDeletesOnlyRowsOlderThanThirtyDays()
     {
-        DatabaseInitializer.A();
+        DatabaseInitializer.Init();
         DatabaseInitializer.Exec("INSERT INTO Backup VALUES($0, $1), ($2, $3)", DateTime.Now.AddDays(-31.0).Ticks, "old", DateTime.Now.AddDays(-29.0).Ticks, "recent");
-        Assert.Equal(1, BackupMetadata.Dbe(30));
+        Assert.Equal(1, BackupMetadata.DeleteOlderThan(30));
         Assert.Equal(1, DatabaseInitializer.Exec("DELETE FROM Backup WHERE File = $0", "recent"));
     }
 
     [Fact]
     public void SettingsStoreReturnsTheFlagsAsStored()
     {
-        DatabaseInitializer.A();
+        DatabaseInitializer.Init();
         Cuy.Set("BackupA", "0");
         Assert.Equal((false, true), new BackupSettingsStore().Get());
         Cuy.Set("BackupA", "1");

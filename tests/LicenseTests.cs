@@ -10,7 +10,7 @@ public class LicenseTests
     [Fact]
     public void TrialEndsThirtyDaysAfterTheStoredFirstRun()
     {
-        DatabaseInitializer.A();
+        DatabaseInitializer.Init();
         Cuy.Set("FirstRun", null);
         ConfigInitializer.Gv();
         Assert.InRange(AppState.A17 - DateTime.Now, TimeSpan.FromDays(29.9), TimeSpan.FromDays(30.0));
@@ -24,7 +24,7 @@ public class LicenseTests
     [Fact]
     public void ClockTurnedBackIsCaughtAndTheLatestTimeNeverGoesBack()
     {
-        DatabaseInitializer.A();
+        DatabaseInitializer.Init();
         string future = DateTime.Now.AddDays(1.0).Ticks.ToString();
         Cuy.Set("LastTime", future);
         ConfigInitializer.Gv();
@@ -39,7 +39,7 @@ public class LicenseTests
     [Fact]
     public void RegistrationRefusedByTheLicenceServerIsNotStored()
     {
-        DatabaseInitializer.A();
+        DatabaseInitializer.Init();
         using (LocalServer server = new LocalServer())
         {
             server.Answer("/license?code=AB%2012", 403, "refused");

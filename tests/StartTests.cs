@@ -58,8 +58,8 @@ public class StartTests
         Assert.Equal(100, grown);
         Assert.False(File.Exists(string.Format(AppStrings.Vs, Root)));
         Assert.Equal(pending, File.ReadAllBytes(upgrader));
-        Assert.True(Directory.Exists(string.Format(UrlTemplates.Km, AppConfig.Rt)));
-        Assert.True(Directory.Exists(string.Format(AppStrings.Og, AppConfig.Rt)));
+        Assert.True(Directory.Exists(string.Format(UrlTemplates.Km, AppConfig.DataDir)));
+        Assert.True(Directory.Exists(string.Format(AppStrings.Og, AppConfig.DataDir)));
     }
 
     [Fact]
@@ -96,13 +96,13 @@ public class StartTests
     [Fact]
     public void InitialisationKeepsTheDataAndTheCacheRereadsAfterRefresh()
     {
-        DatabaseInitializer.A();
+        DatabaseInitializer.Init();
         Cuy.Set("T", "1");
-        DatabaseInitializer.A();
+        DatabaseInitializer.Init();
         Assert.Equal("1", Cuy.Get("T"));
         DatabaseInitializer.Exec("UPDATE Setting SET Value = $0 WHERE Key = $1", "2", "T");
         Assert.Equal("1", Cuy.Get("T"));
-        Cuy.Rf();
+        Cuy.Refresh();
         Assert.Equal("2", Cuy.Get("T"));
         Assert.Equal("1", Cuy.Get("BackupB"));
         Assert.Equal(0, DatabaseInitializer.Exec("DELETE FROM Backup WHERE File = $0", "none"));
@@ -123,14 +123,14 @@ public class StartTests
         Environment.SetEnvironmentVariable("windir", windir);
         try
         {
-            Assert.True(Gwu.A(site));
+            Assert.True(AppCmd.AddSite(site));
             Assert.Equal(Path.GetFileName(site) + "\t" + site, File.ReadAllText(Path.Combine(inetsrv, "sites.txt")).Trim());
-            Assert.False(Gwu.A(site));
+            Assert.False(AppCmd.AddSite(site));
         }
         finally
         {
             Environment.SetEnvironmentVariable("windir", null);
         }
-        Assert.False(Gwu.A(site));
+        Assert.False(AppCmd.AddSite(site));
     }
 }

@@ -95,7 +95,7 @@ namespace SiteManager.MainForm
 			{
 				if (backup)
 				{
-					FormExtensions.BackupDatabase(string.Format(UrlTemplates.Km, AppConfig.Rt), out var _, out var _);
+					FormExtensions.BackupDatabase(string.Format(UrlTemplates.Km, AppConfig.DataDir), out var _, out var _);
 				}
 				Process.Start(System.IO.Path.GetFullPath(string.Format(AppStrings.Qf, ValmeRel.ObjectExt.TrimEndSlash(AppDomain.CurrentDomain.BaseDirectory))), version + " " + AppConfig.Wu);
 				// Application.Exit runs once the modal loop has ended, or Mono keeps the main loop running.

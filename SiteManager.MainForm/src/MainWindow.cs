@@ -87,7 +87,7 @@ namespace SiteManager.MainForm
 			ShowPage(new IisPage());
 			// The database, resource and config initialisation started in Main must finish before
 			// the backup and menu setup below read settings from it.
-			Task.WaitAll(AppState.A12);
+			Task.WaitAll(AppState.InitTask);
 			StartBackups(this);
 			LoadMenus();
 			FormExtensions.StartLicenseCheck(this);
@@ -217,7 +217,7 @@ namespace SiteManager.MainForm
 		{
 			TslCache.Click += delegate
 			{
-				Cuy.Rf();
+				Cuy.Refresh();
 				FormExtensions.Success(this, AppStrings.Ia, 500);
 			};
 		}
@@ -230,24 +230,24 @@ namespace SiteManager.MainForm
 			{
 				return;
 			}
-			string dir = string.Format(UrlTemplates.Km, AppConfig.Rt);
+			string dir = string.Format(UrlTemplates.Km, AppConfig.DataDir);
 			Action Bak = delegate
 			{
 				FormExtensions.BackupDatabase(dir, out var _, out var _);
 			};
-			// Flag A runs a backup at startup on a worker thread, so the window is not blocked.
-			if (new BackupSettingsStore().Get().A)
+			// Flag AtStart runs a backup at startup on a worker thread, so the window is not blocked.
+			if (new BackupSettingsStore().Get().AtStart)
 			{
 				Task.Run(delegate
 				{
 					Bak();
 				});
 			}
-			// Flag B runs a backup on close. It runs synchronously with the window hidden and the
+			// Flag OnClose runs a backup on close. It runs synchronously with the window hidden and the
 			// process at lower priority, so the process stays alive until the backup ends.
 			self.Closed += delegate
 			{
-				if (new BackupSettingsStore().Get().B)
+				if (new BackupSettingsStore().Get().OnClose)
 				{
 					((Control)self).Visible = false;
 					Process currentProcess = Process.GetCurrentProcess();
@@ -263,17 +263,17 @@ namespace SiteManager.MainForm
 				CleanList = new List<CleanupRule>
 				{
 					new CleanupRule(TimeSpan.FromDays(30.0), 1, dir),
-					new CleanupRule(TimeSpan.FromDays(30.0), 1, string.Format(AppStrings.Og, AppConfig.Rt))
+					new CleanupRule(TimeSpan.FromDays(30.0), 1, string.Format(AppStrings.Og, AppConfig.DataDir))
 				}
 			};
 			obj.DueTime = TimeSpan.FromSeconds(30.0);
 			obj.Period = TimeSpan.FromMinutes(30.0);
 			CleanupScheduler.StartAsync(obj);
-			// This waits a minute after startup, then calls Dbe with 30.
+			// This waits a minute after startup, then calls DeleteOlderThan with 30.
 			Task.Run(delegate
 			{
 				Thread.Sleep(60000);
-				BackupMetadata.Dbe(30);
+				BackupMetadata.DeleteOlderThan(30);
 			});
 		}
 

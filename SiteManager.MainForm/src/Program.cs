@@ -39,12 +39,12 @@ namespace SiteManager.MainForm
 			}
 			// Initialisation runs in the background and is awaited by MainWindow. A failure is
 			// only logged, and startup continues.
-			AppState.A12 = Task.Run(delegate
+			AppState.InitTask = Task.Run(delegate
 			{
 				try
 				{
-					DatabaseInitializer.A();
-					ResourceInitializer.A();
+					DatabaseInitializer.Init();
+					ResourceInitializer.Init();
 					ConfigInitializer.Gv();
 				}
 				catch (Exception ex)
@@ -52,16 +52,16 @@ namespace SiteManager.MainForm
 					Logger.Log(AppStrings.Io, ex);
 				}
 			});
-			// If the first argument matches Nx and Gwu.A succeeds, the process exits before any
-			// UI.
-			if (!(args == null || args.Length == 0) && ValmeRel.ObjectExt.IsEquals(args[0], AppStrings.Nx) && Gwu.A(Environment.CurrentDirectory))
+			// If the first argument matches Nx and AppCmd.AddSite succeeds, the process exits before
+			// any UI.
+			if (!(args == null || args.Length == 0) && ValmeRel.ObjectExt.IsEquals(args[0], AppStrings.Nx) && AppCmd.AddSite(Environment.CurrentDirectory))
 			{
 				// Mono aborts a worker still inside a class constructor at exit and crashes.
-				AppState.A12.Wait();
+				AppState.InitTask.Wait();
 				return;
 			}
-			Cuy.Rf();
-			StartupChecker.Rc();
+			Cuy.Refresh();
+			StartupChecker.CheckAppCmd();
 			// A pending update file replaces the old one only after the old file is sent to the
 			// recycle bin. Otherwise both are left as they are.
 			string updateDll = string.Format(AppStrings.Vs, rootDir);

@@ -12,25 +12,25 @@ namespace PelraVex.Common
 	/// </summary>
 	internal static class Cuy
 	{
-		private static Dictionary<string, string> a;
+		private static Dictionary<string, string> cache;
 
-		private static readonly object b = new object();
+		private static readonly object sync = new object();
 
-		public static void Rf()
+		public static void Refresh()
 		{
-			lock (b)
+			lock (sync)
 			{
-				a = null;
+				cache = null;
 			}
 		}
 
 		public static string Get(string key)
 		{
-			lock (b)
+			lock (sync)
 			{
-				if (a == null)
+				if (cache == null)
 				{
-					a = new Dictionary<string, string>();
+					cache = new Dictionary<string, string>();
 					using (SqliteConnection conn = DatabaseInitializer.Open())
 					{
 						SqliteCommand cmd = conn.CreateCommand();
@@ -39,12 +39,12 @@ namespace PelraVex.Common
 						{
 							while (reader.Read())
 							{
-								a[reader.GetString(0)] = reader.GetString(1);
+								cache[reader.GetString(0)] = reader.GetString(1);
 							}
 						}
 					}
 				}
-				a.TryGetValue(key, out string value);
+				cache.TryGetValue(key, out string value);
 				return value;
 			}
 		}
@@ -54,7 +54,7 @@ namespace PelraVex.Common
 		/// </summary>
 		public static void Set(string key, string value)
 		{
-			lock (b)
+			lock (sync)
 			{
 				if (value == null)
 				{
@@ -64,42 +64,42 @@ namespace PelraVex.Common
 				{
 					DatabaseInitializer.Exec("INSERT OR REPLACE INTO Setting VALUES($0, $1)", key, value);
 				}
-				a = null;
+				cache = null;
 			}
 		}
 	}
 
 	internal static class Logger
 	{
-		private static readonly object a = new object();
+		private static readonly object sync = new object();
 
 		public static void Log(object message, Exception ex)
 		{
-			lock (a)
+			lock (sync)
 			{
-				string dir = string.Format(AppStrings.Og, AppConfig.Rt);
+				string dir = string.Format(AppStrings.Og, AppConfig.DataDir);
 				Directory.CreateDirectory(dir);
 				File.AppendAllText(string.Format(AppStrings.Ow, dir, DateTime.Now.ToString("yyyyMMdd") + ".log"), string.Format("{0:HH:mm:ss} {1}{2}{3}", DateTime.Now, message, Environment.NewLine, (ex == null) ? "" : (ex + Environment.NewLine)));
 			}
 		}
 	}
 
-	internal static class Gwu
+	internal static class AppCmd
 	{
-		internal static string Ap => Environment.ExpandEnvironmentVariables(AppStrings.Ac);
+		internal static string FilePath => Environment.ExpandEnvironmentVariables(AppStrings.Ac);
 
 		/// <summary>
 		/// Creates an IIS site named after the folder, with the folder as its physical path.
 		/// </summary>
-		public static bool A(string dir)
+		public static bool AddSite(string dir)
 		{
 			try
 			{
-				if (!File.Exists(Ap))
+				if (!File.Exists(FilePath))
 				{
 					return false;
 				}
-				using (Process process = Process.Start(new ProcessStartInfo(Ap, string.Format(AppStrings.Ad, Path.GetFileName(dir), dir))
+				using (Process process = Process.Start(new ProcessStartInfo(FilePath, string.Format(AppStrings.Ad, Path.GetFileName(dir), dir))
 				{
 					UseShellExecute = false
 				}))

@@ -7,10 +7,7 @@ namespace PelraVex.Handle
 {
 	internal class BackupSettingsStore
 	{
-		/// <summary>
-		/// A: backup at start, B: backup on close.
-		/// </summary>
-		public (bool A, bool B) Get()
+		public (bool AtStart, bool OnClose) Get()
 		{
 			return (Cuy.Get("BackupA") == "1", Cuy.Get("BackupB") == "1");
 		}
@@ -18,7 +15,7 @@ namespace PelraVex.Handle
 
 	internal static class BackupMetadata
 	{
-		public static int Dbe(int days)
+		public static int DeleteOlderThan(int days)
 		{
 			return DatabaseInitializer.Exec("DELETE FROM Backup WHERE Time < $0", DateTime.Now.AddDays(-days).Ticks);
 		}

@@ -27,11 +27,11 @@ namespace PelraVex.Handle
 
 	internal static class StartupChecker
 	{
-		public static void Rc()
+		public static void CheckAppCmd()
 		{
-			if (!System.IO.File.Exists(Gwu.Ap))
+			if (!System.IO.File.Exists(AppCmd.FilePath))
 			{
-				Logger.Log(string.Format(AppStrings.Jc, Gwu.Ap), null);
+				Logger.Log(string.Format(AppStrings.Jc, AppCmd.FilePath), null);
 			}
 		}
 	}

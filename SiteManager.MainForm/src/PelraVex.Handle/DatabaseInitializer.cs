@@ -5,11 +5,11 @@ namespace PelraVex.Handle
 {
 	internal static class DatabaseInitializer
 	{
-		private static readonly string DataFile = Path.Combine(AppConfig.Rt, "site.db");
+		private static readonly string DataFile = Path.Combine(AppConfig.DataDir, "site.db");
 
-		public static void A()
+		public static void Init()
 		{
-			Directory.CreateDirectory(AppConfig.Rt);
+			Directory.CreateDirectory(AppConfig.DataDir);
 			Exec("CREATE TABLE IF NOT EXISTS Setting(Key TEXT PRIMARY KEY, Value TEXT); CREATE TABLE IF NOT EXISTS Backup(Time INTEGER, File TEXT)");
 			Exec("INSERT OR IGNORE INTO Setting VALUES($0, $2), ($1, $2)", "BackupA", "BackupB", "1");
 		}
@@ -38,10 +38,10 @@ namespace PelraVex.Handle
 
 	internal static class ResourceInitializer
 	{
-		public static void A()
+		public static void Init()
 		{
-			Directory.CreateDirectory(string.Format(UrlTemplates.Km, AppConfig.Rt));
-			Directory.CreateDirectory(string.Format(AppStrings.Og, AppConfig.Rt));
+			Directory.CreateDirectory(string.Format(UrlTemplates.Km, AppConfig.DataDir));
+			Directory.CreateDirectory(string.Format(AppStrings.Og, AppConfig.DataDir));
 		}
 	}
 }

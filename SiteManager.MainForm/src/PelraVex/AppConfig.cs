@@ -9,12 +9,12 @@ namespace PelraVex
 	{
 		public static string Wu = ConfigurationManager.AppSettings["Wu"];
 
-		public static readonly string Rt = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
+		public static readonly string DataDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
 	}
 
 	internal static class AppState
 	{
-		public static Task A12;
+		public static Task InitTask;
 
 		public static DateTime A17;
 
