@@ -63,21 +63,21 @@ namespace SiteManager.MainForm
 			};
 			// Only items that have drop-down children are collected. For those, both hover and
 			// mouse-up open the list, so no extra click is needed.
-			List<ToolStripMenuItem> list = new List<ToolStripMenuItem>();
+			List<ToolStripMenuItem> dropDownMenus = new List<ToolStripMenuItem>();
 			foreach (object item in Msp.Items)
 			{
 				if (item is ToolStripMenuItem toolStripMenuItem && toolStripMenuItem.DropDownItems.Count > 0)
 				{
-					list.Add(toolStripMenuItem);
+					dropDownMenus.Add(toolStripMenuItem);
 				}
 			}
-			foreach (ToolStripMenuItem item2 in list)
+			foreach (ToolStripMenuItem menu in dropDownMenus)
 			{
-				item2.MouseUp += delegate(object s, MouseEventArgs e)
+				menu.MouseUp += delegate(object s, MouseEventArgs e)
 				{
 					((ToolStripMenuItem)s).ShowDropDown();
 				};
-				item2.MouseEnter += delegate(object s, EventArgs e)
+				menu.MouseEnter += delegate(object s, EventArgs e)
 				{
 					((ToolStripMenuItem)s).ShowDropDown();
 				};
@@ -104,52 +104,52 @@ namespace SiteManager.MainForm
 			int formHeight = self.Height;
 			self.SizeChanged += delegate
 			{
-				int deltaWidth = ((Form)self).Size.Width - formWidth;
-				int deltaHeight = ((Form)self).Size.Height - formHeight;
+				int deltaWidth = self.Size.Width - formWidth;
+				int deltaHeight = self.Size.Height - formHeight;
 				self.pl1.Size = new Size(self.pl1.Size.Width + deltaWidth, self.pl1.Size.Height + deltaHeight);
 				self.pl2.Size = new Size(self.pl2.Size.Width + deltaWidth, self.pl2.Size.Height + deltaHeight);
 				// Only the first child of pl2 is resized, because ShowPage keeps at most one page
 				// there.
-				Control control = ((Control)self.pl2).Controls.Count > 0 ? ((Control)self.pl2).Controls[0] : null;
+				Control control = self.pl2.Controls.Count > 0 ? self.pl2.Controls[0] : null;
 				if (control != null)
 				{
 					control.Size = new Size(control.Size.Width + deltaWidth, control.Size.Height + deltaHeight);
 				}
-				formWidth = ((Form)self).Size.Width;
-				formHeight = ((Form)self).Size.Height;
+				formWidth = self.Size.Width;
+				formHeight = self.Size.Height;
 			};
 		}
 
-		private void ShowPage(UserControl m)
+		private void ShowPage(UserControl page)
 		{
-			m.Width = pl2.Width;
-			m.Height = pl2.Height;
+			page.Width = pl2.Width;
+			page.Height = pl2.Height;
 			// When this check returns true, the current page is left in place and the new one is
 			// disposed without being added.
 			if (WindowHelper.Hn(DateTime.Now, isShow: true))
 			{
-				m.Dispose();
+				page.Dispose();
 				return;
 			}
-			Control old = ((Control)pl2).Controls.Count > 0 ? ((Control)pl2).Controls[0] : null;
-			((Control)pl2).Controls.Clear();
+			Control old = pl2.Controls.Count > 0 ? pl2.Controls[0] : null;
+			pl2.Controls.Clear();
 			old?.Dispose();
-			((Control)pl2).Controls.Add((Control)(object)m);
+			pl2.Controls.Add(page);
 		}
 
 		private void LoadMenus()
 		{
 			TsmUgd.Click += delegate
 			{
-				FormExtensions.ShowDialogOver(this, (BaseForm)new UpgradePage(backup: false));
+				FormExtensions.ShowDialogOver(this, new UpgradePage(backup: false));
 			};
 			TsmReg.Click += delegate
 			{
-				FormExtensions.ShowDialogOver(this, (BaseForm)new RegisterPage());
+				FormExtensions.ShowDialogOver(this, new RegisterPage());
 			};
 			TsmUser.Click += delegate
 			{
-				FormExtensions.ShowDialogOver(this, (BaseForm)new MemberPage());
+				FormExtensions.ShowDialogOver(this, new MemberPage());
 			};
 			TsmHome.Click += delegate
 			{
@@ -165,7 +165,7 @@ namespace SiteManager.MainForm
 			{
 				Action action = delegate
 				{
-					FormExtensions.ShowDialogOver(this, (BaseForm)new UpgradePage(backup: true));
+					FormExtensions.ShowDialogOver(this, new UpgradePage(backup: true));
 				};
 				TsmIis.Click += delegate
 				{
@@ -231,7 +231,7 @@ namespace SiteManager.MainForm
 				return;
 			}
 			string dir = string.Format(UrlTemplates.Km, AppConfig.DataDir);
-			Action Bak = delegate
+			Action backup = delegate
 			{
 				FormExtensions.BackupDatabase(dir, out var _, out var _);
 			};
@@ -240,7 +240,7 @@ namespace SiteManager.MainForm
 			{
 				Task.Run(delegate
 				{
-					Bak();
+					backup();
 				});
 			}
 			// Flag OnClose runs a backup on close. It runs synchronously with the window hidden and the
@@ -249,16 +249,16 @@ namespace SiteManager.MainForm
 			{
 				if (new BackupSettingsStore().Get().OnClose)
 				{
-					((Control)self).Visible = false;
+					self.Visible = false;
 					Process currentProcess = Process.GetCurrentProcess();
 					currentProcess.PriorityBoostEnabled = false;
 					currentProcess.PriorityClass = ProcessPriorityClass.BelowNormal;
-					Bak();
+					backup();
 				}
 			};
 			// Both folders are cleaned using a 30-day rule. The first pass runs 30 seconds after
 			// start, then every 30 minutes.
-			CleanupSchedule obj = new CleanupSchedule
+			CleanupSchedule schedule = new CleanupSchedule
 			{
 				CleanList = new List<CleanupRule>
 				{
@@ -266,9 +266,9 @@ namespace SiteManager.MainForm
 					new CleanupRule(TimeSpan.FromDays(30.0), 1, string.Format(AppStrings.Og, AppConfig.DataDir))
 				}
 			};
-			obj.DueTime = TimeSpan.FromSeconds(30.0);
-			obj.Period = TimeSpan.FromMinutes(30.0);
-			CleanupScheduler.StartAsync(obj);
+			schedule.DueTime = TimeSpan.FromSeconds(30.0);
+			schedule.Period = TimeSpan.FromMinutes(30.0);
+			CleanupScheduler.StartAsync(schedule);
 			// This waits a minute after startup, then calls DeleteOlderThan with 30.
 			Task.Run(delegate
 			{
