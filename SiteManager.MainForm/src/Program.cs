@@ -19,7 +19,7 @@ namespace SiteManager.MainForm
 		private static void Main(string[] args)
 		{
 			Application.EnableVisualStyles();
-			Application.SetCompatibleTextRenderingDefault(defaultValue: false);
+			Application.SetCompatibleTextRenderingDefault(false);
 			// Every required file is checked under the program directory. The first missing one
 			// shows a message, opens AppConfig.Wu and exits.
 			List<string> checkFiles = (from p in AppStrings.Hc.Split('|')
@@ -32,8 +32,7 @@ namespace SiteManager.MainForm
 				{
 					continue;
 				}
-				string title = AppStrings.Jx;
-				MessageBox.Show(string.Format(AppStrings.Jc, file), title, MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly, false);
+				MessageBox.Show(string.Format(AppStrings.Jc, file), AppStrings.Jx, MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly, false);
 				Process.Start(AppConfig.Wu);
 				return;
 			}
@@ -64,13 +63,13 @@ namespace SiteManager.MainForm
 			StartupChecker.CheckAppCmd();
 			// A pending update file replaces the old one only after the old file is sent to the
 			// recycle bin. Otherwise both are left as they are.
-			string updateDll = string.Format(AppStrings.Vs, rootDir);
-			if (File.Exists(updateDll))
+			string pendingUpgrader = string.Format(AppStrings.Vs, rootDir);
+			if (File.Exists(pendingUpgrader))
 			{
-				string oldUpdateDll = string.Format(AppStrings.Qf, rootDir);
-				if (ValmeRel.FileHelper.DeleteFilesToRecycleBin(new string[1] { oldUpdateDll }))
+				string upgrader = string.Format(AppStrings.Qf, rootDir);
+				if (ValmeRel.FileHelper.DeleteFilesToRecycleBin(new string[1] { upgrader }))
 				{
-					File.Move(updateDll, oldUpdateDll);
+					File.Move(pendingUpgrader, upgrader);
 				}
 			}
 			// These handlers are attached just before Run, so exceptions thrown earlier in Main do
