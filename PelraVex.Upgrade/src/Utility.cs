@@ -87,7 +87,7 @@ namespace PelraVex.Upgrade
                 {
                     if (!resp.IsSuccessStatusCode) { return null; }
 
-                    string res = (resp.Content.ReadAsStringAsync()).Result;
+                    string res = resp.Content.ReadAsStringAsync().Result;
 
                     if (string.IsNullOrWhiteSpace(res)) { return null; }
 
